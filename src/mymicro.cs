@@ -893,8 +893,7 @@ namespace stools
             TextPoint = new Point3d();
             TextPoint.X = x;
             TextPoint.Y = y;
-            // rot is ignored; the text is always placed unrotated.
-            Matrix3d rotation = matrot(0);
+            Matrix3d rotation = matrot(rot);
             TextElm = cadm.CreateTextElement1(null, str, ref TextPoint, ref rotation);
             TextElm.TextStyle.Height = he;
             TextElm.TextStyle.Width = he;
