@@ -14,6 +14,8 @@ namespace stools
         const double e2 = f * (2 - f);
         const double ep2 = e2 / (1 - e2);
         const double deg = Math.PI / 180;
+        // The leading coefficient of the meridian arc series, shared by both directions.
+        const double m1 = 1 - e2 / 4 - 3 * e2 * e2 / 64 - 5 * e2 * e2 * e2 / 256;
 
         public static void iLatLon2UTM(double lat, double lon, out double northing, out double easting, ref int zone)
         {
@@ -23,7 +25,7 @@ namespace stools
             double T = tan * tan;
             double C = ep2 * cos * cos;
             double A = cos * (lon - (zone * 6 - 183)) * deg;
-            double M = a * ((1 - e2 / 4 - 3 * e2 * e2 / 64 - 5 * e2 * e2 * e2 / 256) * phi
+            double M = a * (m1 * phi
                 - (3 * e2 / 8 + 3 * e2 * e2 / 32 + 45 * e2 * e2 * e2 / 1024) * Math.Sin(2 * phi)
                 + (15 * e2 * e2 / 256 + 45 * e2 * e2 * e2 / 1024) * Math.Sin(4 * phi)
                 - 35 * e2 * e2 * e2 / 3072 * Math.Sin(6 * phi));
@@ -35,7 +37,7 @@ namespace stools
 
         public static void iUTM2LatLon(double northing, double easting, int zone, out double lat, out double lon)
         {
-            double mu = northing / k0 / (a * (1 - e2 / 4 - 3 * e2 * e2 / 64 - 5 * e2 * e2 * e2 / 256));
+            double mu = northing / k0 / (a * m1);
             double e1 = (1 - Math.Sqrt(1 - e2)) / (1 + Math.Sqrt(1 - e2));
             double phi1 = mu + (3 * e1 / 2 - 27 * Math.Pow(e1, 3) / 32) * Math.Sin(2 * mu)
                 + (21 * e1 * e1 / 16 - 55 * Math.Pow(e1, 4) / 32) * Math.Sin(4 * mu)

@@ -311,8 +311,7 @@ namespace MicroStationDGN
         public ElementEnumerator GetContents(bool inside, bool overlap)
         {
             Range3d f = shape.Range;
-            return new ElementEnumerator(model.Elements.Where(e => e.Range.Low.X <= f.High.X && f.Low.X <= e.Range.High.X
-                && e.Range.Low.Y <= f.High.Y && f.Low.Y <= e.Range.High.Y));
+            return new ElementEnumerator(model.Elements.Where(e => _Element.Overlaps(e.Range, f)));
         }
     }
 
@@ -409,6 +408,7 @@ namespace MicroStationDGN
             }
         }
         internal static bool Holds(Range3d r, Point3d p) { return r.Low.X <= p.X && p.X <= r.High.X && r.Low.Y <= p.Y && p.Y <= r.High.Y; }
+        internal static bool Overlaps(Range3d a, Range3d b) { return a.Low.X <= b.High.X && b.Low.X <= a.High.X && a.Low.Y <= b.High.Y && b.Low.Y <= a.High.Y; }
         public void Rewrite() { Model.App.Note("rewrite element " + ID.Low); }
         public void Redraw() { Model.App.Note("redraw element " + ID.Low); }
         public LineElement AsLineElement { get { return this as LineElement; } }
