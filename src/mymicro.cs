@@ -290,8 +290,11 @@ namespace stools
             // Calculate width.
             if (dblFactor != 1)
             {
-                Box.Low.X -= dblFactor * (Box.High.X - Box.Low.X);
-                Box.Low.Y -= dblFactor * (Box.High.Y - Box.Low.Y);
+                double dx = dblFactor * (Box.High.X - Box.Low.X), dy = dblFactor * (Box.High.Y - Box.Low.Y);
+                Box.Low.X -= dx;
+                Box.Low.Y -= dy;
+                Box.High.X += dx;
+                Box.High.Y += dy;
             }
             //Zoom Method
             cadm.CadInputQueue.SendCommand("WINDOW AREA EXTENDED 1", false);
@@ -599,8 +602,14 @@ namespace stools
             // Opens t1 in the background without showing it, writes it as V8 to t2 with overwrite
             // on, and closes it.
             var v = cadm.OpenDesignFileForProgram(t1, false);
-            v.SaveAs(t2, true, MsdDesignFileFormat.msdDesignFileFormatV8);
-            v.Close();
+            try
+            {
+                v.SaveAs(t2, true, MsdDesignFileFormat.msdDesignFileFormatV8);
+            }
+            finally
+            {
+                v.Close();
+            }
         }
         public static ArcElement draw_arc(Point3d p1, Point3d p2, Point3d p3, attrib symb)
         {
@@ -779,7 +788,7 @@ namespace stools
             {
                 try
                 {
-                    cadm.ActiveSettings.LineStyle = cadm.ActiveDesignFile.LineStyles[st];
+                    cadm.ActiveSettings.LineStyle = cadm.ActiveDesignFile.LineStyles[st.ToString()];
                 }
                 catch (Exception ex)
                 {
@@ -964,7 +973,7 @@ namespace stools
         {
             try
             {
-                cadm.OpenDesignFileForProgram(fn, false);
+                cadm.OpenDesignFileForProgram(fn, false).Close();
             }
             catch (Exception ex)
             {

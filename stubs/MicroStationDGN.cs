@@ -279,8 +279,10 @@ namespace MicroStationDGN
 
     public class LineStyles
     {
-        /// <summary>The line style named by the key's text.</summary>
-        public LineStyle this[object key] { get { return new LineStyle { Name = key.ToString() }; } }
+        /// <summary>The file's styles in order: the numbered ones 0 to 7.</summary>
+        readonly string[] names = Enumerable.Range(0, 8).Select(i => i.ToString()).ToArray();
+        /// <summary>A string key names a style; an integer key is its 1-based position.</summary>
+        public LineStyle this[object key] { get { return new LineStyle { Name = key as string ?? names[(int)key - 1] }; } }
     }
 
     public class View

@@ -226,7 +226,7 @@ namespace tests
             mymicro.fit_all();
             Assert.Equal(new[] { "key-in WINDOW AREA EXTENDED 1", "data point 0,0,0 view 2", "data point 4,2,0 view 2", "reset", "redraw view 2",
                 "key-in WINDOW AREA EXTENDED 1", "data point 4,4,0 view 1", "data point 6,6,0 view 1", "reset", "redraw view 1",
-                "key-in WINDOW AREA EXTENDED 1", "data point -1,-1,0 view 3", "data point 2,2,0 view 3", "reset", "redraw view 3",
+                "key-in WINDOW AREA EXTENDED 1", "data point -1,-1,0 view 3", "data point 3,3,0 view 3", "reset", "redraw view 3",
                 "fit view 1", "redraw view 1" }, app.Journal);
             model.Elements.Clear();
             mymicro.flag_view(P(1, 1), true);
