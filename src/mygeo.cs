@@ -62,7 +62,7 @@ namespace stools
             sdo_poly.Sdo_Srid = sdo_srid;
             // Integer division, so an odd-length list counts only whole pairs, e.g. 7 ordinates
             // give 3 points.
-            sdo_poly.ElemArray = new decimal[] { 1, 1, (decimal)(vert.Length / 2) };
+            sdo_poly.ElemArray = new decimal[] { 1, 1, vert.Length / 2 };
             sdo_poly.OrdinatesArray = vert;
             return sdo_poly;
         }

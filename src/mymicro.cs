@@ -652,7 +652,7 @@ namespace stools
             // and the same array is returned. Z values are reset to 0 in the swapped points.
             if ((sum < 0 && clockwise) || (sum >= 0 && clockwise == false))
             {
-                for (int i = 0; i < Convert.ToInt32(lp.Length / 2); i++)
+                for (int i = 0; i < lp.Length / 2; i++)
                 {
                     X = lp[i].X;
                     Y = lp[i].Y;
