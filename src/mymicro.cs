@@ -332,8 +332,7 @@ namespace stools
             cadm.SetCExpressionValue("powerSelectInfo.prefs.currMode", 0, "PSELECT");
             cadm.CadInputQueue.SendCommand("POWERSELECTOR MODE NEW", false);
             cadm.CommandState.StartDefaultCommand();
-            ElementEnumerator enumer = cadm.ActiveModelReference.GetSelectedElements();
-            return enumer;
+            return cadm.ActiveModelReference.GetSelectedElements();
         }
         public static _Element get_single_obj(List<MsdElementType> typ)
         {
@@ -449,7 +448,6 @@ namespace stools
         }
         public static ElementEnumerator get_elem_by_type_symb(string[] levname,MsdElementType[] typ)
         {
-            ElementEnumerator selectionEnumerator = null;
             ElementScanCriteria sc = new ElementScanCriteria();
             // An empty level or type array means no filter on that axis. Missing levels are
             // created as a side effect of create_layer.
@@ -469,8 +467,7 @@ namespace stools
                     sc.IncludeType(typ[i]);
                 }
             }
-            selectionEnumerator = cadm.ActiveModelReference.Scan(sc);
-            return selectionEnumerator;
+            return cadm.ActiveModelReference.Scan(sc);
         }
         public static void set_kipelem_inflood(int val)
         {
@@ -488,8 +485,7 @@ namespace stools
             cadm.ActiveSettings.FenceOverlap = true;
             cadm.ActiveSettings.FenceVoid = false;
             fence.Draw();
-            ElementEnumerator fenceContents = fence.GetContents(false, false);
-            return fenceContents;
+            return fence.GetContents(false, false);
         }
         public static bool is_closed_linestring(LineElement ol)
         {
