@@ -57,14 +57,14 @@ namespace stools
             int sdo_gtype = 2005;
             int sdo_srid = 8307;
 
-            Geo.SdoGeometry sdo_poly = new Geo.SdoGeometry();
-            sdo_poly.Sdo_Gtype = sdo_gtype;
-            sdo_poly.Sdo_Srid = sdo_srid;
+            Geo.SdoGeometry sdo_multipoint = new Geo.SdoGeometry();
+            sdo_multipoint.Sdo_Gtype = sdo_gtype;
+            sdo_multipoint.Sdo_Srid = sdo_srid;
             // Integer division, so an odd-length list counts only whole pairs, e.g. 7 ordinates
             // give 3 points.
-            sdo_poly.ElemArray = new decimal[] { 1, 1, vert.Length / 2 };
-            sdo_poly.OrdinatesArray = vert;
-            return sdo_poly;
+            sdo_multipoint.ElemArray = new decimal[] { 1, 1, vert.Length / 2 };
+            sdo_multipoint.OrdinatesArray = vert;
+            return sdo_multipoint;
         }
 
     }
