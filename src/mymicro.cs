@@ -934,8 +934,8 @@ namespace stools
         public static void flag_view(Point3d po, bool err = true)
         {
             EllipseElement eli = draw_circle(po.X, po.Y, 0.5);
-            // Grows the circle's radius from 0 to 2.7 in steps of 0.3, pausing 20 ms each step, as
-            // a visual pulse.
+            // Grows the circle's radius from 0 in steps of 0.3, pausing 20 ms each step, as a visual
+            // pulse. The summed steps stay just below 3, so the last radius is about 3, not 2.7.
             for (double i = 0; i < 3; i += 0.3)
             {
                 eli.PrimaryRadius = i;
